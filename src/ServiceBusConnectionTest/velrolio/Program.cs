@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+using Azure;
+using Azure.Messaging.ServiceBus;
+
+namespace velrolio
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            string subscription = "sub-store-1";
+            string sasToken = @"SharedAccessSignature sr=<resource-uri>&sig=<signature>&se=<expiry>&skn=<key-name>";
+            AzureSasCredential credential = new AzureSasCredential(sasToken);
+            
+            Console.WriteLine("Beginning to read messages from " + subscription);
+
+            ServiceBusClientOptions options = new ServiceBusClientOptions();
+            options.TransportType = ServiceBusTransportType.AmqpWebSockets;
+            ServiceBusClient client = new ServiceBusClient("messaging-namespace.example", credential, options);
+            ServiceBusReceiver receiver = client.CreateReceiver("CharmCloud2StoreTopic", subscription);
+            while (true) {
+                ServiceBusReceivedMessage result = receiver.ReceiveMessageAsync(new TimeSpan(0, 0, 5)).Result;
+                if (result == null) {
+                    Console.WriteLine("Received nothing...");
+                }
+                else {
+                    BinaryData body = result.Body;
+                    Console.WriteLine("Received Something " + body);
+                }
+                
+            }
+        }
+    }
+}
