@@ -10,14 +10,14 @@ namespace velrolio
         static void Main(string[] args)
         {
             string subscription = "sub-store-1";
-            string sasToken = @"SharedAccessSignature sr=<resource-uri>&sig=<signature>&se=<expiry>&skn=<key-name>";
+            string sasToken = args[1];
             AzureSasCredential credential = new AzureSasCredential(sasToken);
             
             Console.WriteLine("Beginning to read messages from " + subscription);
 
             ServiceBusClientOptions options = new ServiceBusClientOptions();
             options.TransportType = ServiceBusTransportType.AmqpWebSockets;
-            ServiceBusClient client = new ServiceBusClient("messaging-namespace.example", credential, options);
+            ServiceBusClient client = new ServiceBusClient(args[0], credential, options);
             ServiceBusReceiver receiver = client.CreateReceiver("CharmCloud2StoreTopic", subscription);
             while (true) {
                 ServiceBusReceivedMessage result = receiver.ReceiveMessageAsync(new TimeSpan(0, 0, 5)).Result;
