@@ -11,7 +11,7 @@ using Amqp.Sasl;
 var host = new ContainerHost(new Address("amqp://localhost"));
 host.Listeners[0].SASL.EnableMechanism("MSSBCBS", SaslProfile.Anonymous);
 host.RegisterRequestProcessor("$cbs", new Cbs());
-host.RegisterMessageSource("/" + args[0], new Lines());
+host.RegisterMessageSource("/CharmCloud2StoreTopic/Subscriptions/sub-store-1", new Lines());
 host.Open();
 var app = WebApplication.Create();
 app.UseWebSockets();

@@ -18,7 +18,7 @@ namespace velrolio
             ServiceBusClientOptions options = new ServiceBusClientOptions();
             options.TransportType = ServiceBusTransportType.AmqpWebSockets;
             ServiceBusClient client = new ServiceBusClient(args[0], credential, options);
-            ServiceBusReceiver receiver = client.CreateReceiver("CharmCloud2StoreTopic", subscription);
+            ServiceBusReceiver receiver = client.CreateReceiver("CharmCloud2StoreTopic", subscription, new ServiceBusReceiverOptions { ReceiveMode = ServiceBusReceiveMode.ReceiveAndDelete });
             while (true) {
                 ServiceBusReceivedMessage result = receiver.ReceiveMessageAsync(new TimeSpan(0, 0, 5)).Result;
                 if (result == null) {
